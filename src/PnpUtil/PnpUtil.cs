@@ -249,7 +249,7 @@ namespace KillerDCHUUninstaller.PnpUtil
         /// </summary>
         private IEnumerable<IDriver> ParsePnpUtilOutput(string input)
         {
-            string[] blocks = input.Split(new[] { "\r\n\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] blocks = input.Split(new[] { Environment.NewLine + Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
 
             var ret = new List<IDriver>();
 
@@ -267,7 +267,7 @@ namespace KillerDCHUUninstaller.PnpUtil
         /// </summary>
         private static IDriver BuildDriver(string input)
         {
-            string[] lines = input.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = input.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
             var blockAsDictionary = new Dictionary<string, string>();
 
             var d = new Driver()

@@ -258,8 +258,9 @@ namespace KillerDCHUUninstaller
             }
             else
             {
+                // Quoted too, since some supplemental names contain spaces.
                 p.StartInfo.Arguments = String.Format(
-                    "query {0}", _serviceName);
+                    "query \"{0}\"", _serviceName);
                 p.Start();
                 while (!p.StandardOutput.EndOfStream)
                 {

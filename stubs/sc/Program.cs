@@ -12,68 +12,55 @@ static class ScStandIn
     static int Main(string[] args)
     {
         string action = args[0].ToLowerInvariant(), name = args[1];
-        int start;
-        bool running;
-        using (RegistryKey service = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\" + name))
+        using (RegistryKey services = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services", true))
+        using (RegistryKey service = services.OpenSubKey(name, true))
         {
             if (service == null)
             {
                 return Fail("OpenService", 1060, "The specified service does not exist as an installed service.");
             }
-            start = (int)service.GetValue("Start", 3);
-            running = (int)service.GetValue("Running", 0) == 1;
-        }
-
-        switch (action)
-        {
-            case "query":
-                PrintState(name, running ? "4  RUNNING" : "1  STOPPED");
-                return 0;
-            case "stop":
-                if (!running)
-                {
-                    return Fail("ControlService", 1062, "The service has not been started.");
-                }
-                SetValue(name, "Running", 0);
-                PrintState(name, "3  STOP_PENDING");
-                return 0;
-            case "start":
-                if (start == 4)
-                {
-                    return Fail("StartService", 1058, "The service cannot be started, either because it is disabled or because it has no enabled devices associated with it.");
-                }
-                SetValue(name, "Running", 1);
-                PrintState(name, "2  START_PENDING");
-                return 0;
-            case "delete":
-                using (RegistryKey services = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services", true))
-                {
+            bool running = (int)service.GetValue("Running", 0) == 1;
+            switch (action)
+            {
+                case "query":
+                    PrintState(name, running ? "4  RUNNING" : "1  STOPPED");
+                    return 0;
+                case "stop":
+                    if (!running)
+                    {
+                        return Fail("ControlService", 1062, "The service has not been started.");
+                    }
+                    service.SetValue("Running", 0);
+                    PrintState(name, "3  STOP_PENDING");
+                    return 0;
+                case "start":
+                    if ((int)service.GetValue("Start", 3) == 4)
+                    {
+                        return Fail("StartService", 1058, "The service cannot be started, either because it is disabled or because it has no enabled devices associated with it.");
+                    }
+                    service.SetValue("Running", 1);
+                    PrintState(name, "2  START_PENDING");
+                    return 0;
+                case "delete":
+                    service.Close();
                     services.DeleteSubKeyTree(name);
-                }
-                Console.WriteLine("[SC] DeleteService SUCCESS");
-                return 0;
-            case "config":
-                string type = args.Length > 2 && args[2].StartsWith("start=") ? args[2].Substring(6) : "";
-                int value = Array.IndexOf(new[] { "auto", "demand", "disabled" }, type.ToLowerInvariant());
-                if (value < 0)
-                {
-                    Console.WriteLine("Usage: sc config <name> start=auto|demand|disabled");
+                    Console.WriteLine("[SC] DeleteService SUCCESS");
+                    return 0;
+                case "config":
+                    string type = args.Length > 2 && args[2].StartsWith("start=") ? args[2].Substring(6) : "";
+                    int start = Array.IndexOf(new[] { "auto", "demand", "disabled" }, type.ToLowerInvariant());
+                    if (start < 0)
+                    {
+                        Console.WriteLine("Usage: sc config <name> start=auto|demand|disabled");
+                        return 87;
+                    }
+                    service.SetValue("Start", start + 2);
+                    Console.WriteLine("[SC] ChangeServiceConfig SUCCESS");
+                    return 0;
+                default:
+                    Console.WriteLine("Usage: sc query|stop|start|delete|config <name>");
                     return 87;
-                }
-                SetValue(name, "Start", value + 2);
-                Console.WriteLine("[SC] ChangeServiceConfig SUCCESS");
-                return 0;
-            default:
-                Console.WriteLine("Usage: sc query|stop|start|delete|config <name>");
-                return 87;
-        }
-    }
-
-    static void SetValue(string name, string valueName, int value)
-    {
-        using (RegistryKey service = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\" + name, true))
-        {
-            service.SetValue(valueName, value);
+            }
         }
     }
 

@@ -90,8 +90,8 @@ namespace KillerDCHUUninstaller
         private static String IS_INSTALLED_DISPLAY_VERSION =
             "DisplayVersion";
         /// <summary>
-        /// Compared as a string, not as a version number, so "2.4.9" counts as below "2.5.0"
-        /// because '4' sorts before '5'. Only entries below this value are reported or removed.
+        /// Compared as a version number, so "2.4.9" counts as below "2.5.0" and "10.0" does not.
+        /// Only entries whose version reads as a number below this value are reported or removed.
         /// </summary>
         private static String IS_INSTALLED_DISPLAY_VERSION_MAXIMUM = 
             "2.5.0";
@@ -180,11 +180,12 @@ namespace KillerDCHUUninstaller
                             .ToString();
 
                         // A key qualifies only when it has both DisplayName and DisplayVersion,
-                        // the name contains a listed name, and the version sorts before the
-                        // maximum as text.
-                        if (toSearch.Any(l => displayName.Contains(l)) && (
-                            displayVersionString.CompareTo(
-                            IS_INSTALLED_DISPLAY_VERSION_MAXIMUM) < 0))
+                        // the name contains a listed name, and the version reads as a version
+                        // number below the maximum.
+                        Version displayVersion;
+                        if (toSearch.Any(l => displayName.Contains(l)) &&
+                            Version.TryParse(displayVersionString, out displayVersion) &&
+                            displayVersion < new Version(IS_INSTALLED_DISPLAY_VERSION_MAXIMUM))
                         {
                             Console.WriteLine(
                                 "Detected \"{0}\" is installed. Cleanup will be performed",
@@ -295,9 +296,10 @@ namespace KillerDCHUUninstaller
                             .GetValue(IS_INSTALLED_DISPLAY_VERSION)
                             .ToString();
 
+                        Version displayVersion;
                         if (toSearch.Any(l => displayName.Contains(l)) &&
-                            (displayVersionString.CompareTo(
-                            IS_INSTALLED_DISPLAY_VERSION_MAXIMUM) < 0))
+                            Version.TryParse(displayVersionString, out displayVersion) &&
+                            displayVersion < new Version(IS_INSTALLED_DISPLAY_VERSION_MAXIMUM))
                         {
                             Console.WriteLine(
                                 "Detected \"{0}\" is installed.",

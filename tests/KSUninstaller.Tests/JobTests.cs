@@ -18,6 +18,7 @@ namespace KillerDCHUUninstaller.Tests
         static void LeaveAnInstall()
         {
             AddProduct("Killer Performance Suite", "1.1.60");
+            AddProduct("Killer Performance Suite", "10.0.1");
             AddProduct("Other App", "1.0");
             AddDriver("oem12.inf", "KillerNetworkExtension.inf", "Block 99 Signer");
             AddDriver("oem13.inf", "KillerNetworkComponent.inf", "Microsoft Windows Hardware Compatibility Publisher");
@@ -100,7 +101,9 @@ namespace KillerDCHUUninstaller.Tests
             string cleaned = uninstaller.CleanRegistry();
             uninstaller.removeAppx();
 
-            Assert.Equal(new[] { "Other App" }, Array.ConvertAll(SubKeys(Uninstall), code => (string)GetValue(Uninstall + "\\" + code, "DisplayName")));
+            string[] productsLeft = Array.ConvertAll(SubKeys(Uninstall), code => GetValue(Uninstall + "\\" + code, "DisplayName") + " " + GetValue(Uninstall + "\\" + code, "DisplayVersion"));
+            Array.Sort(productsLeft);
+            Assert.Equal(new[] { "Killer Performance Suite 10.0.1", "Other App 1.0" }, productsLeft);
             Assert.Equal(new[] { "Published Name: oem15.inf" }, DriversLeft());
             Assert.Equal(new[] { "unrelatedservice" }, SubKeys(Services));
             Assert.False(Directory.Exists(RivetFolder) || Directory.Exists(KillerProgramFiles) || Directory.Exists(KillerProgramData));

@@ -192,9 +192,13 @@ namespace KillerDCHUUninstaller
                                 displayName);
                             Log.LogMessage(String.Format("{{MsiUninstaller}} Detected that \"{0}\" is installed. Now removing it.", displayName));
                             // Get uninstall args..
-                            String unInstArgs = installKey
-                                .GetValue(IS_INSTALLED_UNINSTALL)
-                                .ToString();
+                            String unInstArgs = Convert.ToString(installKey
+                                .GetValue(IS_INSTALLED_UNINSTALL));
+                            if (unInstArgs == "")
+                            {
+                                Log.LogMessage(String.Format("{{MsiUninstaller}} \"{0}\" has no uninstall string, so it is not removed.", displayName));
+                                continue;
+                            }
 
                             // Fire the individual uninstallers to remove only the
                             // most egregious programs.
@@ -216,14 +220,17 @@ namespace KillerDCHUUninstaller
 
                             if (removeSuite == false)
                             {
-                                // Only the first two space-separated tokens are used, e.g.
-                                // "MsiExec.exe /X{...}" becomes FileName "MsiExec.exe" and
-                                // Arguments "/X{...} /qn REBOOT=ReallySuppress". A path that
-                                // contains spaces would be cut at the first space.
-                                subRunner.FileName = unInstArgs.Split(' ')[0];
+                                // The executable is the first space-separated token, or the quoted
+                                // path when the string starts with a quote, and the rest are its
+                                // arguments, e.g. "MsiExec.exe /X{...}" becomes FileName
+                                // "MsiExec.exe" and Arguments "/X{...} /qn REBOOT=ReallySuppress".
+                                String[] uninstaller = unInstArgs.StartsWith("\"")
+                                    ? unInstArgs.Substring(1).Split(new[] { '"' }, 2)
+                                    : unInstArgs.Split(new[] { ' ' }, 2);
+                                subRunner.FileName = uninstaller[0];
                                 // /qn runs the MSI with no UI, and REBOOT=ReallySuppress stops it
                                 // from restarting the machine part-way through the cleanup.
-                                subRunner.Arguments = unInstArgs.Split(' ')[1] + " /qn REBOOT=ReallySuppress";
+                                subRunner.Arguments = (uninstaller.Length > 1 ? uninstaller[1].Trim() + " " : "") + "/qn REBOOT=ReallySuppress";
                             }
                             else
                             {

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -17,6 +18,26 @@ namespace KillerDCHUUninstaller.Tests
             SetValues(Uninstall + "\\NoVersion", "DisplayName", "Killer Network Manager");
 
             Assert.Equal("Killer Performance Suite 2\n", new Scanner().checkForPreviousInstalls());
+        }
+
+        [Fact]
+        public void RemoveInstalls_RunsQuotedAndBareUninstallersAndSkipsAnEntryWithNone()
+        {
+            string quoted = AddProduct("Killer Ethernet Performance", "1.0");
+            string bare = AddProduct("Killer Wireless Driver", "1.0");
+            string quotedUninstaller = Path.Combine(Root, "Program Files", "Killer Suite", "uninstall.exe");
+            string bareUninstaller = Path.Combine(Root, "uninstall.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(quotedUninstaller));
+            File.WriteAllText(quotedUninstaller, "#!/bin/sh\nexec \"$WINDIR/system32/MsiExec.exe\" \"$@\"\n");
+            File.WriteAllText(bareUninstaller, "#!/bin/sh\nexec \"$WINDIR/system32/MsiExec.exe\" /X" + bare + " \"$@\"\n");
+            Process.Start("chmod", "+x \"" + quotedUninstaller + "\" \"" + bareUninstaller + "\"").WaitForExit();
+            SetValues(Uninstall + "\\" + quoted, "UninstallString", "\"" + quotedUninstaller + "\" /X" + quoted);
+            SetValues(Uninstall + "\\" + bare, "UninstallString", bareUninstaller);
+            SetValues(Uninstall + "\\NoUninstaller", "DisplayName", "Killer Network Manager", "DisplayVersion", "1.0");
+
+            new MsiUninstaller().removeInstalls();
+
+            Assert.Equal(new[] { "nouninstaller" }, SubKeys(Uninstall));
         }
 
         [Theory]

@@ -386,9 +386,9 @@ namespace KillerDCHUUninstaller
         }
 
         /// <summary>
-        /// A fresh pnputil enumeration is taken on each call. Both branches inside the loop return,
-        /// so only the first driver listed under the name is acted on. "General Error" is returned
-        /// only for an empty list.
+        /// A fresh pnputil enumeration is taken on each call. Every driver listed under the name is
+        /// acted on, and the result holds one line for each. "General Error" is returned only for
+        /// an empty list.
         /// </summary>
         private string RemoveDriver(string _driverName)
         {
@@ -410,17 +410,23 @@ namespace KillerDCHUUninstaller
                 _driverName)
             );
 
+            string result = "";
             foreach (IDriver _driver in _drivers[_driverName])
             {
                 if (!pnpUtil.RemoveDriver(_driver))
                 {
                     Console.WriteLine("Remove of the driver: \r\n\tPublishedName: " + _driver.PublishedName + "\r\n\tOriginal Filename: " + _driver.OriginalName + "\r\n\tVersion Number: " + _driver.DriverVersion + "\r\nFAILED.");
                     Log.LogMessage("{Uninstaller} Remove of the driver: \r\n\tPublishedName: " + _driver.PublishedName + "\r\n\tOriginal Filename: " + _driver.OriginalName + "\r\n\tVersion Number: " + _driver.DriverVersion + "\r\nFAILED.");
-                    return "Remove of the driver: \r\n\tPublishedName: " + _driver.PublishedName + "\r\n\tOriginal Filename: " + _driver.OriginalName + "\r\n\tVersion Number: " + _driver.DriverVersion + "\r\nFAILED.";
+                    result += "Remove of the driver: \r\n\tPublishedName: " + _driver.PublishedName + "\r\n\tOriginal Filename: " + _driver.OriginalName + "\r\n\tVersion Number: " + _driver.DriverVersion + "\r\nFAILED.\r\n";
+                    continue;
                 }
                 Console.WriteLine("Removed the driver: \r\n\tPublishedName: " + _driver.PublishedName + "\r\n\tOriginal Filename: " + _driver.OriginalName + "\r\n\tVersion Number: " + _driver.DriverVersion);
                 Log.LogMessage("{Uninstaller} Removed the driver: \r\n\tPublishedName: " + _driver.PublishedName + "\r\n\tOriginal Filename: " + _driver.OriginalName + "\r\n\tVersion Number: " + _driver.DriverVersion);
-                return "Removed the driver: \r\n\tPublishedName: " + _driver.PublishedName + "\r\n\tOriginal Filename: " + _driver.OriginalName + "\r\n\tVersion Number: " + _driver.DriverVersion;
+                result += "Removed the driver: \r\n\tPublishedName: " + _driver.PublishedName + "\r\n\tOriginal Filename: " + _driver.OriginalName + "\r\n\tVersion Number: " + _driver.DriverVersion + "\r\n";
+            }
+            if (result != "")
+            {
+                return result;
             }
             Console.WriteLine("General Error.");
             Log.LogMessage("{Uninstaller} General Error");

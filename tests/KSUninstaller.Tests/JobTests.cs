@@ -22,6 +22,7 @@ namespace KillerDCHUUninstaller.Tests
             AddProduct("Other App", "1.0");
             AddDriver("oem12.inf", "KillerNetworkExtension.inf", "Block 99 Signer");
             AddDriver("oem13.inf", "KillerNetworkComponent.inf", "Microsoft Windows Hardware Compatibility Publisher");
+            AddDriver("oem16.inf", "KillerNetworkComponent.inf", "Microsoft Windows Hardware Compatibility Publisher");
             AddDriver("oem14.inf", "killernetworkbetacomponent.inf", "Microsoft Windows Hardware Compatibility Publisher");
             AddDriver("oem15.inf", "mouhid.inf", "Microsoft Windows Hardware Compatibility Publisher");
             AddService(KillerService, 2, true);

@@ -45,8 +45,8 @@ namespace KillerDCHUUninstaller.PnpUtil
         }
 
         /// <summary>
-        /// The return value comes from the exit code alone. RunProcess's check of the output only
-        /// affects what is logged.
+        /// The return value comes from the exit code alone, and is false when pnputil did not start
+        /// or did not exit in time. RunProcess's check of the output only affects what is logged.
         /// </summary>
         public bool RemoveDriver(IDriver d)
         {
@@ -74,6 +74,11 @@ namespace KillerDCHUUninstaller.PnpUtil
             catch (Exception e)
             {
                 Log.LogMessage("{Pnp} Error occured while removing driver: " + d.PublishedName + " [Error= " + e.Message + " ]");
+                return false;
+            }
+            if (!p.HasExited)
+            {
+                return false;
             }
             Log.LogMessage("{Pnp} Exited with code: #" +
                     p.ExitCode);
@@ -82,7 +87,7 @@ namespace KillerDCHUUninstaller.PnpUtil
         }
 
         /// <summary>
-        /// As with RemoveDriver, success is decided only by exit code 0.
+        /// As with RemoveDriver, success is decided only by exit code 0 of an exited process.
         /// </summary>
         public bool InstallDriver(string driverPath)
         {
@@ -110,6 +115,11 @@ namespace KillerDCHUUninstaller.PnpUtil
             catch (Exception e)
             {
                 Log.LogMessage("{Pnp} Error occured while installing driver from: " + driverPath + " [Error= " + e.Message + "]");
+                return false;
+            }
+            if (!p.HasExited)
+            {
+                return false;
             }
             Log.LogMessage("{Pnp} Exited [code= " + 
                         p.ExitCode + 

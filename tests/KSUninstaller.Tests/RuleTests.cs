@@ -40,6 +40,23 @@ namespace KillerDCHUUninstaller.Tests
             Assert.Equal(new[] { "nouninstaller" }, SubKeys(Uninstall));
         }
 
+        [Fact]
+        public void RemoveBlockDriver_FailsWhenPnputilDoesNotStart()
+        {
+            AddDriver("oem12.inf", "KillerNetworkExtension.inf", "Block 99 Signer");
+            var manager = new BlockDriverManager();
+            string pnputil = Path.Combine(Sysnative, "pnputil.exe");
+            File.Move(pnputil, pnputil + ".away");
+            try
+            {
+                Assert.False(manager.removeBlockDriver());
+            }
+            finally
+            {
+                File.Move(pnputil + ".away", pnputil);
+            }
+        }
+
         [Theory]
         [InlineData("rfecosvc", false, true, false)]
         [InlineData("Killer Network Service x64", true, false, false)]

@@ -25,7 +25,7 @@ namespace KillerDCHUUninstaller.PnpUtil
             public string SignerName { get; set; }
         }
 
-        string pnpUtilDetectOutput;
+        string pnpUtilDetectOutput = "";
         static string sysnativeRoot =
             Path.GetFullPath(string.Format("{0}\\{1}",
             Environment.GetEnvironmentVariable("WINDIR"),
@@ -139,7 +139,7 @@ namespace KillerDCHUUninstaller.PnpUtil
             p.StartInfo.RedirectStandardError = true;
 
             // The output is stored only when enumeration finishes within the timeout. Otherwise
-            // the previous output is kept.
+            // the previous output, empty before the first, is kept.
             RunProcess(p, "DETECT");
         }
 

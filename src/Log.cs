@@ -25,6 +25,7 @@ namespace KillerDCHUUninstaller
 
         internal static void StopLog()
         {
+            logFile.Write(toWrite.ToString());
             logFile.WriteLine("[" + DateTime.Now.ToString("HH:mm:ss.fff") + "]" + "\t" + "Closing Log");
             logFile.Flush();
             logFile.Close();

@@ -31,38 +31,45 @@ namespace KillerDCHUUninstaller
         /// </summary>
         public void DetectAppxs()
         {
-            var results = PowerShell.Create().AddCommand(GET_COMMAND).Invoke();
-
-            foreach (PSObject PSO in results)
+            using (var powerShell = PowerShell.Create())
             {
-                apps.Add(parseAppx(PSO));
+                var results = powerShell.AddCommand(GET_COMMAND).Invoke();
+
+                foreach (PSObject PSO in results)
+                {
+                    apps.Add(parseAppx(PSO));
+                }
             }
         }
 
         public void DetectAppxByName(string name)
         {
-            var results = PowerShell.Create().AddCommand(GET_COMMAND).AddParameter("Name",name).Invoke();
-
-            foreach (PSObject PSO in results)
+            using (var powerShell = PowerShell.Create())
             {
-                apps.Add(parseAppx(PSO));
+                var results = powerShell.AddCommand(GET_COMMAND).AddParameter("Name",name).Invoke();
+
+                foreach (PSObject PSO in results)
+                {
+                    apps.Add(parseAppx(PSO));
+                }
             }
         }
 
         public bool RemoveAppx(string packageFullName)
         {
-            var results = PowerShell.Create().AddCommand(REMOVE_COMMAND).AddArgument(packageFullName);
-
-            results.Invoke();
-
-            // Success means the error stream stayed empty; an exception thrown by Invoke reaches
-            // the caller instead of returning false.
-            if (results.Streams.Error.Count == 0)
+            using (var results = PowerShell.Create().AddCommand(REMOVE_COMMAND).AddArgument(packageFullName))
             {
-                return true;
-            }
+                results.Invoke();
 
-            return false;
+                // Success means the error stream stayed empty; an exception thrown by Invoke reaches
+                // the caller instead of returning false.
+                if (results.Streams.Error.Count == 0)
+                {
+                    return true;
+                }
+
+                return false;
+            }
         }
 
         public bool RemoveAppx(IAppx app)

@@ -9,7 +9,7 @@ using System.IO;
 
 namespace System.Management.Automation
 {
-    public sealed class PowerShell
+    public sealed class PowerShell : IDisposable
     {
         private string command;
         private readonly Dictionary<string, object> parameters = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -82,6 +82,11 @@ namespace System.Management.Automation
                 throw new NotSupportedException(command + " is not a cmdlet of this stand-in.");
             }
             return results;
+        }
+
+        // Holds no runspace, so there is nothing to release.
+        public void Dispose()
+        {
         }
     }
 

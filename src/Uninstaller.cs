@@ -367,8 +367,10 @@ namespace KillerDCHUUninstaller
             // an absent key, hence the existence check first.
             using (RegistryKey subkey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\", true))
             {
-                if (subkey.OpenSubKey("KBEXLwf") != null)
+                RegistryKey kbexKey = subkey.OpenSubKey("KBEXLwf");
+                if (kbexKey != null)
                 {
+                    kbexKey.Close();
                     subkey.DeleteSubKeyTree("KBEXLwf");
                     Log.LogMessage("{Uninstaller} KBEX xTend NDIS Filter driver registry information removed");
                 }
@@ -470,8 +472,10 @@ namespace KillerDCHUUninstaller
                         {
                             // OpenSubKey checks existence first because DeleteSubKeyTree throws on
                             // a missing key.
-                            if(pathKey.OpenSubKey(s, true) != null)
+                            RegistryKey subKey = pathKey.OpenSubKey(s, true);
+                            if(subKey != null)
                             {
+                                subKey.Close();
                                 pathKey.DeleteSubKeyTree(s);
                                 cleanedKeys = cleanedKeys + 
                                     "     KEY: HKLM\\" + path + "\\" + s + Environment.NewLine;

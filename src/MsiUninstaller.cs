@@ -139,7 +139,7 @@ namespace KillerDCHUUninstaller
         {
             List<String> toSearch = new List<string>(DISPLAY_NAMES_TO_CHECK);
             toSearch.Sort();
-            Log.LogMessage(String.Format("{{MsiUninstaller}} Uninstalling: {0}, Removing suite: {1}", toSearch, removeSuite));
+            Log.LogMessage(String.Format("{{MsiUninstaller}} Uninstalling: {0}, Removing suite: {1}", String.Join(", ", toSearch), removeSuite));
 
             // Iterate through ALL our keys.
             RegistryKey localKey = RegistryKey.OpenBaseKey(
@@ -268,7 +268,7 @@ namespace KillerDCHUUninstaller
             String result = "";
             List<String> toSearch = new List<string>(DISPLAY_NAMES_TO_CHECK);
             toSearch.Sort();
-            Log.LogMessage(String.Format("{{MsiUninstaller}} Scanning: {0}", toSearch));
+            Log.LogMessage(String.Format("{{MsiUninstaller}} Scanning: {0}", String.Join(", ", toSearch)));
 
             localKey = localKey.OpenSubKey(
                 IS_INSTALLED_REGISTRY_BASE);

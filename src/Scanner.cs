@@ -119,7 +119,7 @@ namespace KillerDCHUUninstaller
                     return true;
                 }
             }
-            Log.LogMessage(String.Format("{{Scanner}} Unable to find any of the following KNServices: {0}", knsNames));
+            Log.LogMessage(String.Format("{{Scanner}} Unable to find any of the following KNServices: {0}", String.Join(", ", knsNames)));
             return false;
         }
 
@@ -134,7 +134,7 @@ namespace KillerDCHUUninstaller
                     return true;
                 }
             }
-            Log.LogMessage(String.Format("{{Scanner}} Unable to find any of the follwing RFE services: {0}", rfeNames));
+            Log.LogMessage(String.Format("{{Scanner}} Unable to find any of the follwing RFE services: {0}", String.Join(", ", rfeNames)));
             return false;
         }
 
@@ -149,7 +149,7 @@ namespace KillerDCHUUninstaller
                     return true;
                 }
             }
-            Log.LogMessage(String.Format("{{Scanner}} Unable to find any of the following supplemental services: {0}", rfeNames));
+            Log.LogMessage(String.Format("{{Scanner}} Unable to find any of the following supplemental services: {0}", String.Join(", ", supplementalServicesNames)));
             return false;
         }
 

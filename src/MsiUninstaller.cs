@@ -130,8 +130,8 @@ namespace KillerDCHUUninstaller
         }
 
         /// <summary>
-        /// When removeSuite is false, the uninstall string is split into an executable and one
-        /// argument. When it is true, the whole string is passed to CMD with "/silent" appended.
+        /// When removeSuite is false, the uninstall string is split into an executable and its
+        /// arguments. When it is true, the whole string is passed to CMD with "/silent" appended.
         /// Each uninstaller runs to completion before the next key is examined.
         /// </summary>
         private void UninstallWith(RegistryView view, 

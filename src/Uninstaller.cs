@@ -102,7 +102,7 @@ namespace KillerDCHUUninstaller
         /// <summary>
         /// Component id passed to netcfg -u in removeKBEX.
         /// </summary>
-        static string KEBXndisDriverName = "kbex_ndislwf";
+        static string KBEXndisDriverName = "kbex_ndislwf";
 
         /// <summary>
         /// Roots under HKLM, in the 64-bit view, that CleanReg scans for the subkeys in
@@ -348,7 +348,7 @@ namespace KillerDCHUUninstaller
             Log.LogMessage("{Uninstaller} Attempting to remove KBEX xTend NDIS Filter driver");
 
             p.StartInfo.Arguments = string.Format("-u {0}",
-                    KEBXndisDriverName);
+                    KBEXndisDriverName);
 
 
             p.Start();

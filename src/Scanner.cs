@@ -187,7 +187,7 @@ namespace KillerDCHUUninstaller
                 {
                     // Any published package of this INF whose signer name contains "99" counts as
                     // the blocking driver. The first match ends the search.
-                    if (driver.SignerName.Contains("99"))
+                    if (driver.SignerName.Contains(BlockDriverManager.BLOCKING_DRIVER_VER))
                     {
                         Log.LogMessage("{Scanner} Blocking driver was found.");
                         return true;

@@ -38,7 +38,7 @@ namespace KillerDCHUUninstaller
         {
             string s = string.Format("[{0}]\t{1}\r\n", DateTime.Now.ToString("HH:mm:ss.fff"), text);
             toWrite.Append(s);
-            logFile.Write(toWrite.ToString().Clone());
+            logFile.Write(toWrite.ToString());
             toWrite.Clear();
             logFile.Flush();
         }

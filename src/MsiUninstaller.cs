@@ -312,12 +312,9 @@ namespace KillerDCHUUninstaller
                                 "Detected \"{0}\" is installed.",
                                 displayName);
                             Log.LogMessage(String.Format("{{MsiUninstaller}} Detected that \"{0}\" is installed", displayName));
-                            String removeMe = installKey
-                                .GetValue(IS_INSTALLED_DISPLAY_NAME)
-                                .ToString();
                             // Each name ends with "\n", so the result is empty when nothing
                             // matched and otherwise ends with a newline.
-                            result += removeMe + "\n";
+                            result += displayName + "\n";
                         }
                     }
                 }

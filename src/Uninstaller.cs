@@ -357,10 +357,8 @@ namespace KillerDCHUUninstaller
             // to consume them.
             while (!p.StandardOutput.EndOfStream)
             {
-                string line = p.StandardOutput.ReadLine();
+                p.StandardOutput.ReadLine();
             }
-
-            RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
 
             Log.LogMessage("{Uninstaller} Attempting to remove KBEX xTend NDIS Filter driver registry information");
             // Deleting the whole KBEXLwf tree also removes its subkeys. DeleteSubKeyTree throws on
@@ -448,7 +446,6 @@ namespace KillerDCHUUninstaller
                 {
                     if(pathKey != null)
                     {
-                        var pathValueNames = pathKey.GetValueNames();
                         foreach(string s in registryKeysToDeleteRegValues)
                         {
                             // Value names are re-read for each fragment. A value already deleted
@@ -492,7 +489,6 @@ namespace KillerDCHUUninstaller
                 {
                     if(pathKey != null)
                     {
-                        var valueNames = pathKey.GetValueNames();
                         foreach(string s in registryValuesToDelete)
                         {
                             var names = pathKey.GetValueNames();

@@ -278,7 +278,6 @@ namespace KillerDCHUUninstaller.PnpUtil
         private static IDriver BuildDriver(string input)
         {
             string[] lines = input.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-            var blockAsDictionary = new Dictionary<string, string>();
 
             var d = new Driver()
             {

@@ -191,10 +191,10 @@ namespace KillerDCHUUninstaller
                                 "Detected \"{0}\" is installed. Cleanup will be performed",
                                 displayName);
                             Log.LogMessage(String.Format("{{MsiUninstaller}} Detected that \"{0}\" is installed. Now removing it.", displayName));
-                            // Get uninstall args..
-                            String unInstArgs = Convert.ToString(installKey
+                            // Get the uninstall string..
+                            String uninstallString = Convert.ToString(installKey
                                 .GetValue(IS_INSTALLED_UNINSTALL));
-                            if (unInstArgs == "")
+                            if (uninstallString == "")
                             {
                                 Log.LogMessage(String.Format("{{MsiUninstaller}} \"{0}\" has no uninstall string, so it is not removed.", displayName));
                                 continue;
@@ -224,9 +224,9 @@ namespace KillerDCHUUninstaller
                                 // path when the string starts with a quote, and the rest are its
                                 // arguments, e.g. "MsiExec.exe /X{...}" becomes FileName
                                 // "MsiExec.exe" and Arguments "/X{...} /qn REBOOT=ReallySuppress".
-                                String[] uninstaller = unInstArgs.StartsWith("\"")
-                                    ? unInstArgs.Substring(1).Split(new[] { '"' }, 2)
-                                    : unInstArgs.Split(new[] { ' ' }, 2);
+                                String[] uninstaller = uninstallString.StartsWith("\"")
+                                    ? uninstallString.Substring(1).Split(new[] { '"' }, 2)
+                                    : uninstallString.Split(new[] { ' ' }, 2);
                                 subRunner.FileName = uninstaller[0];
                                 // /qn runs the MSI with no UI, and REBOOT=ReallySuppress stops it
                                 // from restarting the machine part-way through the cleanup.
@@ -237,7 +237,7 @@ namespace KillerDCHUUninstaller
                                 subRunner.FileName = "CMD.exe";
                                 // The whole command line is wrapped in quotes after /c, so CMD
                                 // runs it as one command together with the /silent switch.
-                                subRunner.Arguments = "/c \"" + unInstArgs + " /silent \"";
+                                subRunner.Arguments = "/c \"" + uninstallString + " /silent \"";
                             }
 
                             uninstallProcess.StartInfo = subRunner;
